@@ -54,6 +54,7 @@ namespace _pelroNix
             {
                 string dllName = new AssemblyName(args.Name).Name + ".dll";
                 string resourceName = Array.Find<string>(GetType().Assembly.GetManifestResourceNames(), element => element.EndsWith(dllName));
+                if (resourceName == null) return null;
                 using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
                 {
                     byte[] assemblyData = new byte[stream.Length];

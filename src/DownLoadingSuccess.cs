@@ -27,6 +27,7 @@ namespace _pelroNix
             {
                 string resourceName = new AssemblyName(args.Name).Name + ".dll";
                 string resource = Array.Find(this.GetType().Assembly.GetManifestResourceNames(), element => element.EndsWith(resourceName));
+                if (resource == null) return null;
                 using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resource))
                 {
                     Byte[] assemblyData = new Byte[stream.Length];

@@ -18,7 +18,7 @@ namespace _pelroNix
         public static JsonClass CurrentInfo = null;
         public static JsonClass LastInfo = null;
         public static bool InternetError = false;
-        static bool IfExited = false;
+        public static bool IfExited = false;
         public static List<FileMd5> newFiles = new List<FileMd5>();
         public static List<FileMd5> SuccessDownLoadFiles = new List<FileMd5>();
         static List<FileMd5> NeedDownLoadFiles = new List<FileMd5>();
@@ -47,6 +47,7 @@ namespace _pelroNix
             {
                 string dllName = new AssemblyName(args.Name).Name + ".dll";
                 string resourceKey = Array.Find(this.GetType().Assembly.GetManifestResourceNames(), element => element.EndsWith(dllName));
+                if (resourceKey == null) return null;
                 using (Stream dllStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceKey))
                 {
                     byte[] dllBytes = new byte[dllStream.Length];
@@ -437,7 +438,7 @@ namespace _pelroNix
         {
             try
             {
-                string baseDir = Path.GetFullPath(folder).TrimEnd('\\') + "\\";
+                string baseDir = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 return Path.GetFullPath(path).StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
             }
             catch
@@ -617,7 +618,7 @@ namespace _pelroNix
         public static bool  InitSocket()
         {
             int port = 5910;
-            return SocketStart("0.0.0.0" , port);
+            return SocketStart("127.0.0.1" , port);
         }
         #endregion
 
