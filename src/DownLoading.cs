@@ -230,7 +230,9 @@ namespace _pelroNix
             DownLoadProgressText.Text = ((successLength / 1024 / 1024)).ToString("0.00") + "M/" + ((allLength / 1024 / 1024)).ToString("0.00") + "M";
             // Repaints so OnPaint redraws the bar from the totals just stored.
             this.Invalidate();
-            if (successLength == allLength)
+            // Complete once every file is checked and moved to its Md5 name, not when the last
+            // ".temp" has all its bytes.
+            if (Function.SuccessDownLoadFiles.Count == Function.newFiles.Count)
             {
                 Function.DownloadSuccess();
             }

@@ -62,6 +62,8 @@ namespace _pelroNix
             // 
             // ErrorPage
             // 
+            this.AutoScaleDimensions = new SizeF(10F, 21F);
+            this.AutoScaleMode = AutoScaleMode.Font;
             this.BackColor = Color.FromArgb(39, 50, 55);
             this.ClientSize = new Size(395, 190);
             this.Controls.Add(this.CloseButton);

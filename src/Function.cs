@@ -369,10 +369,10 @@ namespace _pelroNix
                 }
             }
             //告诉下载窗口下载成功并下载下一个文件
-            SuccessDownLoadFiles.Add(file);
             FileMd5 df = null;
             lock (NeedDownLoadFiles)
             {
+                SuccessDownLoadFiles.Add(file);
                 if (NeedDownLoadFiles.Count > 0)
                 {
                     df = NeedDownLoadFiles[0];
@@ -781,6 +781,8 @@ namespace _pelroNix
         {
             ErrorPage = new ErrorPage(InternetError);
             Application.Exit();
+            //取出Exit留给本线程的退出消息(Mono), 否则Run立即返回
+            Application.DoEvents();
             Application.Run(ErrorPage);
             return true;
         }

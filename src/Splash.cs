@@ -40,6 +40,8 @@ namespace _pelroNix
             // 
             // Splash
             // 
+            this.AutoScaleDimensions = new SizeF(10F, 21F);
+            this.AutoScaleMode = AutoScaleMode.Font;
             this.BackColor = Color.FromArgb(39, 50, 55);
             this.ClientSize = new Size(395, 130);
             this.Controls.Add(this.HintText);
