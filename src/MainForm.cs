@@ -92,7 +92,6 @@ namespace _pelroNix
             // 
             // MainForm
             // 
-            this.Icon = ((Icon)(resources.GetObject("$this.Icon")));
             this.FormBorderStyle = FormBorderStyle.None;
             this.Name = "MainForm";
             this.Opacity = 0D;
