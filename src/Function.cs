@@ -309,12 +309,15 @@ namespace _pelroNix
             {
                 NeedDownLoadFiles.Add(fd);
             }
-            for (int i = 0; i < Math.Min(NeedDownLoadFiles.Count, MaxThreadCount); i++)
+            lock (NeedDownLoadFiles)
             {
-                Thread t = new Thread(DownloadNewFile);
-                ThreadPool.Add(t);
-                t.Start(NeedDownLoadFiles[0]);
-                NeedDownLoadFiles.Remove(NeedDownLoadFiles[0]);
+                for (int i = 0, count = Math.Min(NeedDownLoadFiles.Count, MaxThreadCount); i < count; i++)
+                {
+                    Thread t = new Thread(DownloadNewFile);
+                    ThreadPool.Add(t);
+                    t.Start(NeedDownLoadFiles[0]);
+                    NeedDownLoadFiles.Remove(NeedDownLoadFiles[0]);
+                }
             }
         }
         static void DownloadNewFile(object file)
@@ -463,6 +466,7 @@ namespace _pelroNix
                 fs = new FileStream(SavePath, FileMode.Create);
                 startPos = 0;
             }
+            Stream stream = null;
             try
             {
                 HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(HttpPath);//打开网络文件               
@@ -471,7 +475,7 @@ namespace _pelroNix
                     req.AddRange((int)startPos);
                 }
 
-                Stream stream = req.GetResponse().GetResponseStream();
+                stream = req.GetResponse().GetResponseStream();
                 byte[] buffer = new byte[512];
                 int readLength = 0;
                 readLength = stream.Read(buffer, 0, 512);
@@ -487,6 +491,10 @@ namespace _pelroNix
             catch(Exception e)
             {
                 fs.Close();
+                if (stream != null)
+                {
+                    stream.Close();
+                }
                 return false;
             }
         }
@@ -569,6 +577,7 @@ namespace _pelroNix
                     dict.Remove(sokClient.RemoteEndPoint.ToString());
                     dictThread.Remove(sokClient.RemoteEndPoint.ToString());
                     CilentIpList.Remove(sokClient.RemoteEndPoint.ToString());
+                    sokClient.Close();
 
                     break;
                 }
@@ -578,6 +587,7 @@ namespace _pelroNix
                     dict.Remove(sokClient.RemoteEndPoint.ToString());
                     dictThread.Remove(sokClient.RemoteEndPoint.ToString());
                     CilentIpList.Remove(sokClient.RemoteEndPoint.ToString());
+                    sokClient.Close();
                     break;
                 }
                 if (result <= 0)
@@ -585,6 +595,7 @@ namespace _pelroNix
                     dict.Remove(sokClient.RemoteEndPoint.ToString());
                     dictThread.Remove(sokClient.RemoteEndPoint.ToString());
                     CilentIpList.Remove(sokClient.RemoteEndPoint.ToString());
+                    sokClient.Close();
                     break;
                 }
 
