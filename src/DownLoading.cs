@@ -89,7 +89,7 @@ namespace _pelroNix
             ReleaseCapture();
             // Sends SC_MOVE + HTCAPTION (0xF012), which starts a system move that follows the
             // mouse, so the borderless form can be dragged from anywhere on its background.
-            SendMessage(this.Handle, WM_SYSCOMMAND, SC_MOVE + 2, 0);
+            SendMessage(this.Handle, WM_SYSCOMMAND, SC_MOVE + HTCAPTION, 0);
         }
 
         private void UpdateButton_MouseEnter(object sender, EventArgs e)
