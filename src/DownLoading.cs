@@ -53,7 +53,7 @@ namespace _pelroNix
             AppDomain.CurrentDomain.AssemblyResolve += (object sender, ResolveEventArgs args) =>
             {
                 string dllName = new AssemblyName(args.Name).Name + ".dll";
-                string resourceName = Array.Find<string>(GetType().Assembly.GetManifestResourceNames(), element => element.EndsWith(dllName));
+                string resourceName = Array.Find(GetType().Assembly.GetManifestResourceNames(), element => element.EndsWith(dllName));
                 if (resourceName == null) return null;
                 using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
                 {

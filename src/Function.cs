@@ -472,7 +472,7 @@ namespace _pelroNix
                 HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(HttpPath);//打开网络文件               
                 if (startPos > 0)
                 {
-                    req.AddRange((int)startPos);
+                    req.AddRange(startPos);
                 }
 
                 stream = req.GetResponse().GetResponseStream();
@@ -488,7 +488,7 @@ namespace _pelroNix
                 stream.Close();//关闭链接 
                 return true;//下载成功
             }
-            catch(Exception e)
+            catch (Exception)
             {
                 fs.Close();
                 if (stream != null)
@@ -529,12 +529,12 @@ namespace _pelroNix
         private static bool SocketStart(string ip, int port)
         {
             socketWatch = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            IPEndPoint point = new IPEndPoint(IPAddress.Parse(ip), Convert.ToInt32(port));
+            IPEndPoint point = new IPEndPoint(IPAddress.Parse(ip), port);
             try
             {
                 socketWatch.Bind(point);
             }
-            catch (SocketException ex)
+            catch (SocketException)
             {
                 return false;
             }
@@ -639,7 +639,7 @@ namespace _pelroNix
 
         public static bool CilentSocketConnect(string _ip,int port)
         {
-            IPEndPoint point = new IPEndPoint(IPAddress.Parse(_ip), Convert.ToInt32(port));
+            IPEndPoint point = new IPEndPoint(IPAddress.Parse(_ip), port);
             sockClient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             try
             {
@@ -666,11 +666,11 @@ namespace _pelroNix
                 {
                     result = sockClient.Receive(arrMsgRecBytes);//接收数据
                 }
-                catch (SocketException ex)
+                catch (SocketException)
                 {
                     break;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     break;
                 }
@@ -730,11 +730,11 @@ namespace _pelroNix
                     result = false;
 
                 }
-                catch (System.IO.IOException ex)
+                catch (System.IO.IOException)
                 {
                     result = true;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     result = true;
                 }
@@ -775,7 +775,7 @@ namespace _pelroNix
                 Splash.Invoke(new MethodInvoker(Splash.Close));
                 return true;
             }
-            catch(Exception e)
+            catch (Exception)
             {
                 return false;
             }
