@@ -173,9 +173,8 @@ namespace _pelroNix
             }
             else
             {
-                string text = File.ReadAllText("Temp\\Version.conf", System.Text.Encoding.Default);
                 LastInfo = new JsonClass();
-                LastInfo.Version = text;
+                LastInfo.Version = File.ReadAllText("Temp\\Version.conf", System.Text.Encoding.Default);
                 if (LastInfo.Version == CurrentInfo.Version)
                 {
                     TryStart();
@@ -206,10 +205,9 @@ namespace _pelroNix
             {
                 if (!File.Exists(Environment.CurrentDirectory + "\\Temp\\" + fi.Md5))
                 {
-                    string x = Environment.CurrentDirectory + fi.Path;
                     try
                     {
-                        File.Copy(x, Environment.CurrentDirectory + "\\Temp\\" + fi.Md5, true);
+                        File.Copy(Environment.CurrentDirectory + fi.Path, Environment.CurrentDirectory + "\\Temp\\" + fi.Md5, true);
                     }
                     catch
                     { }
@@ -283,8 +281,7 @@ namespace _pelroNix
                 {
                     name = name.Substring(0, index);
                 }
-                Process[] temp = Process.GetProcessesByName(name);
-                foreach (Process p in temp)
+                foreach (Process p in Process.GetProcessesByName(name))
                 {
                     if (p.MainModule.FileName == Environment.CurrentDirectory + "\\" +  CurrentInfo.StartFileName)
                     {
@@ -477,8 +474,7 @@ namespace _pelroNix
 
                 stream = req.GetResponse().GetResponseStream();
                 byte[] buffer = new byte[512];
-                int readLength = 0;
-                readLength = stream.Read(buffer, 0, 512);
+                int readLength = stream.Read(buffer, 0, 512);
                 while (readLength > 0)
                 {
                     fs.Write(buffer, 0, readLength);//写入内容   
