@@ -88,13 +88,13 @@ namespace _pelroNix
             }
             else
             {
-                string text = File.ReadAllText(Environment.CurrentDirectory + "\\Temp\\ToolMD5.txt", System.Text.Encoding.Default);
-                string text1 = "";
+                string newToolMd5 = File.ReadAllText(Environment.CurrentDirectory + "\\Temp\\ToolMD5.txt", System.Text.Encoding.Default);
+                string currentToolMd5 = "";
                 if (File.Exists(Environment.CurrentDirectory + "\\ToolMD5.txt"))
                 {
-                    text1 = File.ReadAllText(Environment.CurrentDirectory + "\\ToolMD5.txt", System.Text.Encoding.Default);
+                    currentToolMd5 = File.ReadAllText(Environment.CurrentDirectory + "\\ToolMD5.txt", System.Text.Encoding.Default);
                 }
-                if (text != text1)
+                if (newToolMd5 != currentToolMd5)
                 {
                     if (File.Exists(Environment.CurrentDirectory + "\\Temp\\pelroNix.exe"))
                     {
@@ -112,7 +112,7 @@ namespace _pelroNix
                     }
                     else
                     {
-                        if (GetMD5HashFromFile(Environment.CurrentDirectory + "\\Temp\\pelroNix.exe.temp") == text)
+                        if (GetMD5HashFromFile(Environment.CurrentDirectory + "\\Temp\\pelroNix.exe.temp") == newToolMd5)
                         {
                             File.Move(Environment.CurrentDirectory + "\\Temp\\pelroNix.exe.temp", Environment.CurrentDirectory + "\\Temp\\pelroNix.exe");
                         }
@@ -214,16 +214,16 @@ namespace _pelroNix
                 }
             }
 
-            Dictionary<string, FileMd5> dd = new Dictionary<string, FileMd5>();
+            Dictionary<string, FileMd5> newFilesByMd5 = new Dictionary<string, FileMd5>();
             foreach (FileMd5 fi in LastInfo.Files)
             {
                 if (!IsInsideFolder(Environment.CurrentDirectory + "\\Temp\\" + fi.Md5, Environment.CurrentDirectory + "\\Temp"))
                 {
                     continue;
                 }
-                if (!File.Exists(Environment.CurrentDirectory + "\\Temp\\" + fi.Md5) && !dd.ContainsKey(fi.Md5))
+                if (!File.Exists(Environment.CurrentDirectory + "\\Temp\\" + fi.Md5) && !newFilesByMd5.ContainsKey(fi.Md5))
                 {
-                    dd.Add(fi.Md5, fi);
+                    newFilesByMd5.Add(fi.Md5, fi);
                     newFiles.Add(fi);
                 }
             }
@@ -545,14 +545,14 @@ namespace _pelroNix
         {
             while (true)
             {
-                Socket sokcConnection = socketWatch.Accept(); //监听并获取客户端连接
-                CilentIpList.Add(sokcConnection.RemoteEndPoint.ToString());
-                dict.Add(sokcConnection.RemoteEndPoint.ToString(), sokcConnection);
+                Socket sokConnection = socketWatch.Accept(); //监听并获取客户端连接
+                CilentIpList.Add(sokConnection.RemoteEndPoint.ToString());
+                dict.Add(sokConnection.RemoteEndPoint.ToString(), sokConnection);
                 ShowMsg("客户端连接成功！");
                 Thread thr = new Thread(RecMsg);
                 thr.IsBackground = true;
-                thr.Start(sokcConnection);
-                dictThread.Add(sokcConnection.RemoteEndPoint.ToString(), thr);
+                thr.Start(sokConnection);
+                dictThread.Add(sokConnection.RemoteEndPoint.ToString(), thr);
             }
         }
 
