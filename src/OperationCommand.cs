@@ -47,7 +47,7 @@ namespace _pelroNix
         /// </summary>
         /// <param name="msg"></param>
         /// <returns></returns>
-        public static EndingBox Show(object msg = null)
+        public static EndingBox Fail(object msg = null)
         {
             EndingBox endingBox = new EndingBox();
             endingBox.Success = false;
