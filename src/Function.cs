@@ -474,11 +474,11 @@ namespace _pelroNix
 
                 stream = req.GetResponse().GetResponseStream();
                 byte[] buffer = new byte[512];
-                int readLength = stream.Read(buffer, 0, 512);
+                int readLength = stream.Read(buffer, 0, buffer.Length);
                 while (readLength > 0)
                 {
                     fs.Write(buffer, 0, readLength);//写入内容   
-                    readLength = stream.Read(buffer, 0, 512);
+                    readLength = stream.Read(buffer, 0, buffer.Length);
                 }
                 fs.Close();//关闭文件   
                 stream.Close();//关闭链接 
